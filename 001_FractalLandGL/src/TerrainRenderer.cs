@@ -55,7 +55,7 @@ namespace FractalLandGL
                 lightAnimationSpeed *= -1;
 
             lightAnimationMatrix = Matrix4.CreateRotationZ(lightAnimationAngle);
-            ShaderHelper.SetLightDirection(Vector3.Transform(lightDir, lightAnimationMatrix));
+            ShaderHelper.SetLightDirection(Vector3.TransformPosition(lightDir, lightAnimationMatrix));
         }
 
         public void Render()

@@ -105,11 +105,11 @@ namespace FractalLandscape
                 return;
             if (e.Key == System.Windows.Input.Key.W)
             {
-                Vector3 transformedOld = Vector3.Transform(Vector3.Zero, translation);
-                Vector3 transformedNew = Vector3.Transform(new Vector3(0, 0, translationSpeed), translation);
+                Vector3 transformedOld = Vector3.TransformPosition(Vector3.Zero, translation);
+                Vector3 transformedNew = Vector3.TransformPosition(new Vector3(0, 0, translationSpeed), translation);
                 Vector3 difference = transformedNew - transformedOld;
-                Vector3 diffRotated = Vector3.Transform(difference, cameraRotation);
-                Vector3 translationVector = Vector3.Transform(new Vector3(0, 0, translationSpeed), cameraRotation);
+                Vector3 diffRotated = Vector3.TransformPosition(difference, cameraRotation);
+                Vector3 translationVector = Vector3.TransformPosition(new Vector3(0, 0, translationSpeed), cameraRotation);
                 translationVector = new Vector3(-translationVector.X, translationVector.Y, translationVector.Z);
 
                 translation *= Matrix4.CreateTranslation(translationVector);
@@ -117,21 +117,21 @@ namespace FractalLandscape
             else
             if (e.Key == System.Windows.Input.Key.S)
             {
-                Vector3 translationVector = Vector3.Transform(new Vector3(0, 0, -translationSpeed), cameraRotation);
+                Vector3 translationVector = Vector3.TransformPosition(new Vector3(0, 0, -translationSpeed), cameraRotation);
                 translationVector = new Vector3(-translationVector.X, translationVector.Y, translationVector.Z);
                 translation *= Matrix4.CreateTranslation(translationVector);
             }
             else
             if (e.Key == System.Windows.Input.Key.A)
             {
-                Vector3 translationVector = Vector3.Transform(new Vector3(-translationSpeed, 0, 0), cameraRotation);
+                Vector3 translationVector = Vector3.TransformPosition(new Vector3(-translationSpeed, 0, 0), cameraRotation);
                 translationVector = new Vector3(-translationVector.X, translationVector.Y, translationVector.Z);
                 translation *= Matrix4.CreateTranslation(translationVector);
             }
             else
             if (e.Key == System.Windows.Input.Key.D)
             {
-                Vector3 translationVector = Vector3.Transform(new Vector3(translationSpeed, 0, 0), cameraRotation);
+                Vector3 translationVector = Vector3.TransformPosition(new Vector3(translationSpeed, 0, 0), cameraRotation);
                 translationVector = new Vector3(-translationVector.X, translationVector.Y, translationVector.Z);
                 translation *= Matrix4.CreateTranslation(translationVector);
             }
