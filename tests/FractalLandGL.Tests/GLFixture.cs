@@ -1,5 +1,6 @@
 using System;
 using OpenTK;
+using OpenTK.Graphics.OpenGL;
 using Xunit;
 
 namespace FractalLandGL.Tests
@@ -10,11 +11,15 @@ namespace FractalLandGL.Tests
     public class GLFixture : IDisposable
     {
         public GameWindow Window { get; } = new GameWindow(200, 200);
+        public TerrainRenderer Renderer { get; }
 
         public GLFixture()
         {
             Window.Visible = true;
             Window.ProcessEvents();
+            // as MainWindow.Window_Loaded does
+            Renderer = new TerrainRenderer();
+            GL.Enable(EnableCap.DepthTest);
             Window.Context.MakeCurrent(null);
         }
 
