@@ -34,15 +34,18 @@ namespace FractalLandGL.Terrain
         {
             var squareSize = (int)Math.Sqrt(points);
             heights = new float[squareSize, squareSize];
-            heights[0, 0] = (float)NormalDistribution.GetGaussianRandomVariable(0, Math.Pow(Sigma, 2) / Math.Pow(2, (1 * H)));
-            heights[0, squareSize - 1] = (float)NormalDistribution.GetGaussianRandomVariable(0, Math.Pow(Sigma, 2) / Math.Pow(2, (1 * H)));
-            heights[squareSize - 1, 0] = (float)NormalDistribution.GetGaussianRandomVariable(0, Math.Pow(Sigma, 2) / Math.Pow(2, (1 * H)));
-            heights[squareSize - 1, squareSize - 1] = (float)NormalDistribution.GetGaussianRandomVariable(0, Math.Pow(Sigma, 2) / Math.Pow(2, (1 * H)));
+            heights[0, 0] = Displacement(1);
+            heights[0, squareSize - 1] = Displacement(1);
+            heights[squareSize - 1, 0] = Displacement(1);
+            heights[squareSize - 1, squareSize - 1] = Displacement(1);
 
             var xBounds = new int[] { 0, heights.GetLength(0) - 1 };
             var yBounds = new int[] { 0, heights.GetLength(1) - 1 };
             //first step: set the corners to point::random(0, sigma^2 * 2^-H) - done
-            DiamondSquareStep(xBounds, yBounds, 0);
+            if (Diamond)
+                DiamondSquareStep(xBounds, yBounds, 0);
+            else
+                SquareSquare(squareSize);
 
             TerrainModel t = new TerrainModel();
             for (int i = 0; i < heights.GetLength(0); i++)
@@ -56,6 +59,45 @@ namespace FractalLandGL.Terrain
             ShaderHelper.SetMaxHeight(TerrainHelper.GetMaxHeight(t));
             GC.Collect();
             return t;
+        }
+
+        /// <summary>
+        /// Fills the heights by square-square subdivision, starting from a 3 x 3 grid
+        /// </summary>
+        /// <param name="squareSize"></param>
+        private void SquareSquare(int squareSize)
+        {
+            var grid = new float[3, 3];
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    grid[i, j] = Displacement(1);
+
+            //each level puts four points in every square, at its quarter positions
+            for (int step = 0; grid.GetLength(0) < squareSize; step++)
+            {
+                var squares = grid.GetLength(0) - 1;
+                var finer = new float[2 * squares, 2 * squares];
+                for (int i = 0; i < squares; i++)
+                    for (int j = 0; j < squares; j++)
+                        for (int a = 0; a < 2; a++)
+                            for (int b = 0; b < 2; b++)
+                                finer[2 * i + a, 2 * j + b] = (9 * grid[i + a, j + b] + 3 * grid[i + 1 - a, j + b] +
+                                                               3 * grid[i + a, j + 1 - b] + grid[i + 1 - a, j + 1 - b]) / 16 + Displacement(step);
+                grid = finer;
+            }
+
+            for (int i = 0; i < squareSize; i++)
+                for (int j = 0; j < squareSize; j++)
+                    heights[i, j] = grid[i, j];
+        }
+
+        /// <summary>
+        /// A random displacement from the normal distribution, scaled down by 2^(step * H) when ScaleSigma is set
+        /// </summary>
+        /// <param name="step"></param>
+        private float Displacement(int step)
+        {
+            return (float)NormalDistribution.GetGaussianRandomVariable(0, Math.Pow(Sigma, 2) / (ScaleSigma ? Math.Pow(2, (step * H)) : 1));
         }
 
         private void DiamondSquareStep(int[] xBounds, int[] yBounds, int step)
@@ -91,7 +133,7 @@ namespace FractalLandGL.Terrain
             heights[center[0], center[1]] = ((heights[xBounds[0], yBounds[0]] +
                                         heights[xBounds[0], yBounds[1]] +
                                         heights[xBounds[1], yBounds[0]] +
-                                        heights[xBounds[1], yBounds[1]]) / 4) + (float)NormalDistribution.GetGaussianRandomVariable(0, Math.Pow(Sigma, 2) / Math.Pow(2, (step * H)));
+                                        heights[xBounds[1], yBounds[1]]) / 4) + Displacement(step);
         }
 
         /// <summary>
@@ -134,7 +176,7 @@ namespace FractalLandGL.Terrain
                 i++;
             }
 
-            heights[offsets[0], offsets[1]] = heights[offsets[0], offsets[1]] / n + (float)NormalDistribution.GetGaussianRandomVariable(0, Math.Pow(Sigma, 2) / Math.Pow(2, (step * H)));
+            heights[offsets[0], offsets[1]] = heights[offsets[0], offsets[1]] / n + Displacement(step);
         }
     }
 }
