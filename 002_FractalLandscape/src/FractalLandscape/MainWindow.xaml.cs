@@ -65,6 +65,7 @@ namespace FractalLandscape
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             glControl = new GLControl();
+            glControl.Dock = DockStyle.Fill;
             formsHost.Child = glControl;
             glControl.Paint += new PaintEventHandler(paintHandler);
             glControl.MouseWheel += new MouseEventHandler(mouseWheel);
@@ -80,6 +81,7 @@ namespace FractalLandscape
             GL.Enable(EnableCap.DepthTest);
 
             initialRotation = Matrix4.CreateRotationX(0.5f);
+            formsHost_SizeChanged(formsHost, null);
 
             timer.Interval = 100;
             timer.Tick += new EventHandler(timerTick);
@@ -213,6 +215,9 @@ namespace FractalLandscape
 
         private void formsHost_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            //raised by the first layout pass too, before Window_Loaded creates the control
+            if (glControl == null)
+                return;
             glControl.Refresh();
             GL.Viewport(0, 0, glControl.Width, glControl.Height);
 
