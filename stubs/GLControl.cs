@@ -10,12 +10,11 @@ namespace OpenTK
     public class GLControl : UserControl
     {
         GraphicsContext context;
-        IWindowInfo windowInfo;
 
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            windowInfo = Utilities.CreateWindowsWindowInfo(Handle);
+            var windowInfo = Utilities.CreateWindowsWindowInfo(Handle);
             context = new GraphicsContext(GraphicsMode.Default, windowInfo);
             context.MakeCurrent(windowInfo);
             context.LoadAll();

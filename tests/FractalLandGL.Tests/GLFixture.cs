@@ -16,7 +16,6 @@ namespace FractalLandGL.Tests
         public GLFixture()
         {
             Window.Visible = true;
-            Window.ProcessEvents();
             // as MainWindow.Window_Loaded does
             Renderer = new TerrainRenderer();
             GL.Enable(EnableCap.DepthTest);
