@@ -107,18 +107,26 @@ namespace FractalLandGL.Terrain
                 return;
 
             var center = new int[] { (xBounds[1] + xBounds[0]) / 2, (yBounds[1] + yBounds[0]) / 2 };
-            DiamondStep(xBounds, yBounds, step, center);
-            SquareStep(dTE, center, new int[] { center[0], yBounds[0] }, step);
-            SquareStep(dTE, center, new int[] { center[0], yBounds[1] }, step);
-            SquareStep(dTE, center, new int[] { xBounds[0], center[1] }, step);
-            SquareStep(dTE, center, new int[] { xBounds[1], center[1] }, step);
+            //the bounds give the size of this level's squares: every centre is set before the edge midpoints average them
+            int last = heights.GetLength(0) - 1;
+            for (int x = dTE; x < last; x += 2 * dTE)
+                for (int y = dTE; y < last; y += 2 * dTE)
+                    DiamondStep(new int[] { x - dTE, x + dTE }, new int[] { y - dTE, y + dTE }, step, new int[] { x, y });
+            //each midpoint once: the top and left ones of every square, the bottom and right ones at the far edges
+            for (int x = dTE; x < last; x += 2 * dTE)
+                for (int y = dTE; y < last; y += 2 * dTE)
+                {
+                    SquareStep(dTE, new int[] { x, y }, new int[] { x, y - dTE }, step);
+                    if (y + dTE == last)
+                        SquareStep(dTE, new int[] { x, y }, new int[] { x, last }, step);
+                    SquareStep(dTE, new int[] { x, y }, new int[] { x - dTE, y }, step);
+                    if (x + dTE == last)
+                        SquareStep(dTE, new int[] { x, y }, new int[] { last, y }, step);
+                }
 
             step += 1;
 
             DiamondSquareStep(new int[] { xBounds[0], center[0] }, new int[] { yBounds[0], center[1] }, step);
-            DiamondSquareStep(new int[] { center[0], xBounds[1] }, new int[] { yBounds[0], center[1] }, step);
-            DiamondSquareStep(new int[] { xBounds[0], center[0] }, new int[] { center[1], yBounds[1] }, step);
-            DiamondSquareStep(new int[] { center[0], xBounds[1] }, new int[] { center[1], yBounds[1] }, step);
         }
 
         /// <summary>
