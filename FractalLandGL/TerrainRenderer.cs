@@ -27,7 +27,7 @@ namespace FractalLandGL
         #region methods
         public TerrainRenderer()
         {
-            ShaderHelper.CreateVertexShader();
+            ShaderHelper.CreateShaderProgram();
             ShaderHelper.ToggleWater();
             ShaderHelper.SetLightDirection(lightDir);
         }

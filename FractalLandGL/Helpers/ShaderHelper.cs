@@ -65,7 +65,7 @@ namespace FractalLandGL.Helpers
         /// <summary>
         /// Creates the program to run our shader. Also initializes everything to do with textures
         /// </summary>
-        public static void CreateVertexShader()
+        public static void CreateShaderProgram()
         {
             vertexShaderHandle = GL.CreateShader(ShaderType.VertexShader);
             fragmentShaderHandle = GL.CreateShader(ShaderType.FragmentShader);
@@ -88,19 +88,19 @@ namespace FractalLandGL.Helpers
             GL.LinkProgram(shaderProgramHandle);
             GL.UseProgram(shaderProgramHandle);
 
-            int grass, snow, water;
+            int grassTexture, snowTexture, waterTexture;
             var grassImage = new Bitmap("textures/grass.jpg");
             var snowImage = new Bitmap("textures/snow.jpg");
             var waterImage = new Bitmap("textures/water.jpg");
-            string s2 = GL.GetProgramInfoLog(shaderProgramHandle);
-            string s1 = GL.GetShaderInfoLog(vertexShaderHandle);
-            string s = GL.GetShaderInfoLog(fragmentShaderHandle);
-            TextureHelper.CreateTexture(out grass, grassImage);
-            TextureHelper.CreateTexture(out snow, snowImage);
-            TextureHelper.CreateTexture(out water, waterImage);
-            TextureHelper.BindTexture(ref grass, OpenTK.Graphics.OpenGL.TextureUnit.Texture0, "GrassTex", shaderProgramHandle);
-            TextureHelper.BindTexture(ref snow, OpenTK.Graphics.OpenGL.TextureUnit.Texture1, "SnowTex", shaderProgramHandle);
-            TextureHelper.BindTexture(ref water, OpenTK.Graphics.OpenGL.TextureUnit.Texture2, "WaterTex", shaderProgramHandle);
+            string programInfoLog = GL.GetProgramInfoLog(shaderProgramHandle);
+            string vertexShaderInfoLog = GL.GetShaderInfoLog(vertexShaderHandle);
+            string fragmentShaderInfoLog = GL.GetShaderInfoLog(fragmentShaderHandle);
+            TextureHelper.CreateTexture(out grassTexture, grassImage);
+            TextureHelper.CreateTexture(out snowTexture, snowImage);
+            TextureHelper.CreateTexture(out waterTexture, waterImage);
+            TextureHelper.BindTexture(ref grassTexture, TextureUnit.Texture0, "GrassTex", shaderProgramHandle);
+            TextureHelper.BindTexture(ref snowTexture, TextureUnit.Texture1, "SnowTex", shaderProgramHandle);
+            TextureHelper.BindTexture(ref waterTexture, TextureUnit.Texture2, "WaterTex", shaderProgramHandle);
         }
 
         #region setters
@@ -122,8 +122,8 @@ namespace FractalLandGL.Helpers
 
         public static void SetWorldMatrix(Matrix4 matrix)
         {
-            var mvMatrixID = GL.GetUniformLocation(shaderProgramHandle, "worldMatrix");
-            GL.UniformMatrix4(mvMatrixID, false, ref matrix);
+            var worldMatrixID = GL.GetUniformLocation(shaderProgramHandle, "worldMatrix");
+            GL.UniformMatrix4(worldMatrixID, false, ref matrix);
         }
 
         public static void SetViewPos(Vector4 viewPos)
