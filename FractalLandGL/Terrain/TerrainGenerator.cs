@@ -51,7 +51,7 @@ namespace FractalLandGL.Terrain
             for (int i = 0; i < heights.GetLength(0); i++)
                 for (int j = 0; j < heights.GetLength(1); j++)
                     t.TerrainHeights.Add(heights[i, j]);
-            t.PointsPerSide = (int)Math.Sqrt(points);
+            t.PointsPerSide = squareSize;
             t.CreateVertexBuffer();
             t.CreateNormalBuffer();
             t.CreateIndexBuffer();
@@ -102,26 +102,26 @@ namespace FractalLandGL.Terrain
 
         private void DiamondSquareStep(int[] xBounds, int[] yBounds, int step)
         {
-            int dTE = (xBounds[1] - xBounds[0]) / 2;
-            if (dTE == 0)
+            int distanceToEdge = (xBounds[1] - xBounds[0]) / 2;
+            if (distanceToEdge == 0)
                 return;
 
             var center = new int[] { (xBounds[1] + xBounds[0]) / 2, (yBounds[1] + yBounds[0]) / 2 };
             //the bounds give the size of this level's squares: every centre is set before the edge midpoints average them
             int last = heights.GetLength(0) - 1;
-            for (int x = dTE; x < last; x += 2 * dTE)
-                for (int y = dTE; y < last; y += 2 * dTE)
-                    DiamondStep(new int[] { x - dTE, x + dTE }, new int[] { y - dTE, y + dTE }, step, new int[] { x, y });
+            for (int x = distanceToEdge; x < last; x += 2 * distanceToEdge)
+                for (int y = distanceToEdge; y < last; y += 2 * distanceToEdge)
+                    DiamondStep(new int[] { x - distanceToEdge, x + distanceToEdge }, new int[] { y - distanceToEdge, y + distanceToEdge }, step, new int[] { x, y });
             //each midpoint once: the top and left ones of every square, the bottom and right ones at the far edges
-            for (int x = dTE; x < last; x += 2 * dTE)
-                for (int y = dTE; y < last; y += 2 * dTE)
+            for (int x = distanceToEdge; x < last; x += 2 * distanceToEdge)
+                for (int y = distanceToEdge; y < last; y += 2 * distanceToEdge)
                 {
-                    SquareStep(dTE, new int[] { x, y }, new int[] { x, y - dTE }, step);
-                    if (y + dTE == last)
-                        SquareStep(dTE, new int[] { x, y }, new int[] { x, last }, step);
-                    SquareStep(dTE, new int[] { x, y }, new int[] { x - dTE, y }, step);
-                    if (x + dTE == last)
-                        SquareStep(dTE, new int[] { x, y }, new int[] { last, y }, step);
+                    SquareStep(distanceToEdge, new int[] { x, y }, new int[] { x, y - distanceToEdge }, step);
+                    if (y + distanceToEdge == last)
+                        SquareStep(distanceToEdge, new int[] { x, y }, new int[] { x, last }, step);
+                    SquareStep(distanceToEdge, new int[] { x, y }, new int[] { x - distanceToEdge, y }, step);
+                    if (x + distanceToEdge == last)
+                        SquareStep(distanceToEdge, new int[] { x, y }, new int[] { last, y }, step);
                 }
 
             step += 1;
@@ -156,7 +156,7 @@ namespace FractalLandGL.Terrain
             var xd = -distanceToEdge;
             var yd = -distanceToEdge;
             int i = 0;
-            int n = 0;
+            int count = 0;
 
             heights[offsets[0], offsets[1]] = 0;
 
@@ -167,7 +167,7 @@ namespace FractalLandGL.Terrain
                     if (offsets[0] + xd >= 0 && offsets[0] + xd < heights.GetLength(0))
                     {
                         heights[offsets[0], offsets[1]] += heights[offsets[0] + xd, offsets[1]];
-                        n++;
+                        count++;
                     }
                     xd += 2 * distanceToEdge;
                 }
@@ -176,7 +176,7 @@ namespace FractalLandGL.Terrain
                     if (offsets[1] + yd >= 0 && offsets[1] + yd < heights.GetLength(1))
                     {
                         heights[offsets[0], offsets[1]] += heights[offsets[0], offsets[1] + yd];
-                        n++;
+                        count++;
                     }
                     yd += 2 * distanceToEdge;
                 }
@@ -184,7 +184,7 @@ namespace FractalLandGL.Terrain
                 i++;
             }
 
-            heights[offsets[0], offsets[1]] = heights[offsets[0], offsets[1]] / n + Displacement(step);
+            heights[offsets[0], offsets[1]] = heights[offsets[0], offsets[1]] / count + Displacement(step);
         }
     }
 }
