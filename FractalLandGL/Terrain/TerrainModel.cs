@@ -47,18 +47,18 @@ namespace FractalLandGL.Terrain
         #region creation of initial buffers
         private List<Vector4> CreateLandscapeVertices()
         {
-            var rt = width / pointsPerSide;
+            var step = width / pointsPerSide;
             #region Translation and Scaling
             //Scale down the points by 1/pps and translate by 1/2
-            Matrix4 translatationMatrix = Matrix4.CreateTranslation(-(pointsPerSide - 1) * rt / 2, -(pointsPerSide - 1) * rt / 2, 0);
+            Matrix4 translationMatrix = Matrix4.CreateTranslation(-(pointsPerSide - 1) * step / 2, -(pointsPerSide - 1) * step / 2, 0);
             #endregion
             List<Vector4> vertices = new List<Vector4>();
             for (int x = 0; x < pointsPerSide; x++)
             {
                 for (int y = 0; y < pointsPerSide; y++)
                 {
-                    Vector4 v = new Vector4(y * rt, x * rt, terrainHeights[x * pointsPerSide + y], 1);
-                    vertices.Add(Vector4.Transform(v, translatationMatrix));
+                    Vector4 v = new Vector4(y * step, x * step, terrainHeights[x * pointsPerSide + y], 1);
+                    vertices.Add(Vector4.Transform(v, translationMatrix));
                 }
             }
             return vertices;
@@ -87,12 +87,12 @@ namespace FractalLandGL.Terrain
         private List<Vector2> CreateTexCoords()
         {
             List<Vector2> list = new List<Vector2>();
-            var texScale = (width / 50) * 1;
-            var rt = texScale / pointsPerSide;
+            var texScale = width / 50;
+            var step = texScale / pointsPerSide;
             float indexS = 0;
             float indexT = 0;
-            float changeS = rt;
-            float changeT = rt;
+            float changeS = step;
+            float changeT = step;
             for (int i = 1; i <= pointsPerSide; i++)
             {
                 for (int j = 1; j <= pointsPerSide; j++)
