@@ -16,12 +16,10 @@ namespace FractalLandGL.Helpers
             double V = rnd.NextDouble();
 
             //Forumulate Standard Normal Distribution.
-            double Temp = Math.Sqrt(-2 * Math.Log(U)) * Math.Sin(2 * Math.PI * V);
+            double standardNormal = Math.Sqrt(-2 * Math.Log(U)) * Math.Sin(2 * Math.PI * V);
 
             //Create and return Gaussian Random Variable.
-            double GaussianRandomVariable = mean + stdDev * Temp;
-
-            return GaussianRandomVariable;
+            return mean + stdDev * standardNormal;
         }
     }
 }

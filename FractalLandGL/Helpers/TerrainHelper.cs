@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using FractalLandGL.Terrain;
 using OpenTK;
 
@@ -13,8 +14,7 @@ namespace FractalLandGL.Helpers
 
         private static Vector3 computeNormal(Vector3 point1, Vector3 point2, Vector3 point3)
         {
-            Vector3 normal = Vector3.Cross(point2 - point1, point3 - point1);
-            return normal;
+            return Vector3.Cross(point2 - point1, point3 - point1);
         }
 
         /**
@@ -31,10 +31,10 @@ namespace FractalLandGL.Helpers
             Vector2 downLeft = left + up;
 
             int size = terrainModel.TerrainHeights.Count;
-            System.Collections.Generic.List<Vector3>[] answerLists = new System.Collections.Generic.List<Vector3>[size];
+            List<Vector3>[] answerLists = new List<Vector3>[size];
             for (int j = 0; j < answerLists.Length; j++)
             {
-                answerLists[j] = new System.Collections.Generic.List<Vector3> { };
+                answerLists[j] = new List<Vector3>();
             }
 
             // corner points Top Left
