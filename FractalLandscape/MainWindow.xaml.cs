@@ -107,10 +107,6 @@ namespace FractalLandscape
                 return;
             if (e.Key == System.Windows.Input.Key.W)
             {
-                Vector3 transformedOld = Vector3.TransformPosition(Vector3.Zero, translation);
-                Vector3 transformedNew = Vector3.TransformPosition(new Vector3(0, 0, translationSpeed), translation);
-                Vector3 difference = transformedNew - transformedOld;
-                Vector3 diffRotated = Vector3.TransformPosition(difference, cameraRotation);
                 Vector3 translationVector = Vector3.TransformPosition(new Vector3(0, 0, translationSpeed), cameraRotation);
                 translationVector = new Vector3(-translationVector.X, translationVector.Y, translationVector.Z);
 
